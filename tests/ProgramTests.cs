@@ -87,7 +87,12 @@ namespace ZaldaTo
                 {
                     string line;
                     do
-                        Assert.True(lines.TryTake(out line, 30000), "no \"" + text + "\" in time");
+                        if (!lines.TryTake(out line, 30000))
+                        {
+                            if (!process.HasExited)
+                                process.Kill();                                         //leaves no copy waiting
+                            Assert.Fail("no \"" + text + "\" in time");
+                        }
                     while (!line.StartsWith(text));
                 };
 
