@@ -34,9 +34,10 @@ namespace ZaldaTo
             {
                 myEvent parsedItem = new myEvent();
 
-                // Assumes every occurrence comes from an Event; any other source makes evt null
-                // and the next lines throw.
+                // Occurrences of other sources, such as tasks and journals, are skipped.
                 var evt = o.Source as Event;
+                if (evt == null)
+                    continue;
 
                 // Start time is converted to local time, which the later comparison with
                 // DateTime.Today relies on.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using DDay.iCal;
 using System.Web.Script.Serialization;
@@ -11,6 +12,8 @@ namespace ZaldaTo
 {
     class Program
     {
+        static System.Threading.Timer Timer;                                                        //kept referenced so it is not collected
+
         static void Main(string[] args)
         {
             Console.WriteLine("Write \"exit\" to quit and \"help\" for help");
@@ -19,8 +22,8 @@ namespace ZaldaTo
             Settings settings = new Settings();
 
             // Due time zero runs the first update immediately; an update frequency of 0 means it
-            // runs only once. The variable keeps the timer referenced so it is not collected.
-            var Timer = new System.Threading.Timer(e => Run(settings), null,
+            // runs only once.
+            Timer = new System.Threading.Timer(e => Run(settings), null,
                 TimeSpan.Zero, TimeSpan.FromSeconds(settings.UpdateFrequency));                     //run with timer
 
             while(true)
@@ -41,8 +44,7 @@ namespace ZaldaTo
                         Console.WriteLine("\n----------\n");
                         break;
                     case "update":
-                        // Runs on the console thread, so it can overlap a timer-triggered run
-                        // writing the same file.
+                        // Runs on the console thread, after any timer-triggered run that is under way.
                         Run(settings);
                         break;
                     case "restart":
@@ -54,22 +56,31 @@ namespace ZaldaTo
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]                                                //one update at a time
         public static void Run(Settings settings)
         {
             Console.WriteLine("New update started");
 
-            ParserIcal parser = new ParserIcal();                                                   //creates a parser
-            myEvent[] events = parser.Parse(settings);                                              //punch in the settings
+            try
+            {
+                ParserIcal parser = new ParserIcal();                                               //creates a parser
+                myEvent[] events = parser.Parse(settings);                                          //punch in the settings
 
-            // Sorting before filtering keeps the output in chronological order, since filtering
-            // preserves order.
-            events = SortEvents(events);
-            events = GetRelevante(events);
+                // Sorting before filtering keeps the output in chronological order, since filtering
+                // preserves order.
+                events = SortEvents(events);
+                events = GetRelevante(events);
 
-            GenerateJSON gen = new GenerateJSON();                                                  //creates a generator
-            gen.Generate(events, settings);                                                         //punch in the settings
+                GenerateJSON gen = new GenerateJSON();                                              //creates a generator
+                gen.Generate(events, settings);                                                     //punch in the settings
 
-            Console.WriteLine("All done!");
+                Console.WriteLine("All done!");
+            }
+            catch (Exception e)                                                                     //the next update tries again
+            {
+                Console.WriteLine("The update failed:");
+                Console.WriteLine(e.Message);
+            }
             Console.WriteLine("\n---------- \n");
         }
 
@@ -93,7 +104,7 @@ namespace ZaldaTo
             List<myEvent> list = new List<myEvent>();
 
             foreach (myEvent e in events)
-                if (e.time > DateTime.Today)
+                if (e.time >= DateTime.Today)
                     list.Add(e);
 
             Console.WriteLine("Done!");

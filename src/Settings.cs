@@ -27,7 +27,7 @@ namespace ZaldaTo
                 Console.WriteLine("Loading settings...");
                 string input;
                 // Read from the current working directory, not the executable's folder.
-                StreamReader file = new StreamReader("calendar.settings");
+                using StreamReader file = new StreamReader("calendar.settings");        //closed on a bad number too
 
                 while ((input = file.ReadLine()) != null)
                 {

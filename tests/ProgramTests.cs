@@ -56,6 +56,10 @@ namespace ZaldaTo
             Assert.Equal(new[] { "Weekly", "First", "Second", "Weekly", "Weekly", "Weekly", "Weekly" },
                 ReadJson(settings.TargetFile).Select(e => e["title"]));
             Assert.Contains("\",\r\n  \"time\":", File.ReadAllText(settings.TargetFile));
+
+            settings.Url = new Uri(Path.Combine(folder, "missing.ics")).AbsoluteUri;
+            Program.Run(settings);                                                      //a failed update throws nothing and keeps the file
+            Assert.Equal(7, ReadJson(settings.TargetFile).Count);
         }
 
         [Fact]
@@ -113,7 +117,7 @@ namespace ZaldaTo
         }
 
         [Fact]
-        public void SortEventsOrdersByTimeAndGetRelevanteKeepsOnlyWhatIsAfterMidnight()
+        public void SortEventsOrdersByTimeAndGetRelevanteKeepsOnlyWhatStartsFromMidnight()
         {
             var events = new[]
             {
@@ -123,7 +127,7 @@ namespace ZaldaTo
                 new myEvent { title = "yesterday", time = DateTime.Today.AddDays(-1) },
             };
 
-            Assert.Equal(new[] { "later today", "tomorrow" },
+            Assert.Equal(new[] { "midnight", "later today", "tomorrow" },
                 Program.GetRelevante(Program.SortEvents(events)).Select(e => e.title));
         }
 
