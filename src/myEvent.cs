@@ -9,13 +9,13 @@ namespace ZaldaTo
     public class myEvent : IComparable<myEvent>
     {
         public string title;
-        private string _summery;
+        private string _summary;
         public string summary
         {
             // Never returns null, so a missing description serializes as an empty string.
-            get { if (_summery == null) return "";
-                  else return _summery; }
-            set { _summery = value; }
+            get { if (_summary == null) return "";
+                  else return _summary; }
+            set { _summary = value; }
         }
 
         public DateTime time;
