@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Threading;
-using DDay.iCal;
-using System.Web.Script.Serialization;
 using System.Windows.Forms;
 
 namespace ZaldaTo
