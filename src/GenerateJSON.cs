@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Text;
 using System.Web.Script.Serialization;
 
@@ -12,12 +11,10 @@ namespace ZaldaTo
         {
             Console.WriteLine("Generating JSON...");
 
-            var list = events.ToList();
-
             var serializer = new JavaScriptSerializer();
             // The serializer emits the public fields and properties, including the derived Year to
             // Minute values, on one unbroken line.
-            string messyOutput = serializer.Serialize(list);
+            string messyOutput = serializer.Serialize(events);
 
             string prettyOutput = JSON_PrettyPrinter.Process(messyOutput);                      //made it pretty
 
