@@ -44,8 +44,6 @@ namespace ZaldaTo
                     else if(input.StartsWith("target-file:"))
                         TargetFile = input.Substring(12, input.Length - 12);
                 }
-
-                file.Close();
             }
             catch (Exception e)
             {
